@@ -38,7 +38,15 @@ namespace GarnoDex.Common
         /// <summary>
         /// Log entries from the common assembly
         /// </summary>
-        Common
+        Common,
+        /// <summary>
+        /// Log entries from the WebDAV plugin install step
+        /// </summary>
+        App,
+        /// <summary>
+        /// Log entries from the WebDAV plugin uninstall step
+        /// </summary>
+        WebFeatures
     }
 
     /// <summary>

@@ -18,7 +18,7 @@ namespace UninstallApp
             var log = Logging.GetInstance(Source.WebFeatures);
             try
             {
-                log.WriteLog("Uninstallation started", LogSeverity.Info);
+                log.WriteLog("Uninstallation started", LogSeverity.Information);
                 string arguments = string.Join(" ", args);
                 // Only the text before the first '@' counts as the install folder. Arguments are
                 // joined with spaces first, so a path split across several arguments is rebuilt.
@@ -27,14 +27,14 @@ namespace UninstallApp
                 string location = string.Empty;
                 if (File.Exists(iniFilePath))
                 {
-                    log.WriteLog(string.Format("Text file : {0} exists", iniFilePath), LogSeverity.Info);
+                    log.WriteLog(string.Format("Text file : {0} exists", iniFilePath), LogSeverity.Information);
                     // The whole file content is used as the site folder, so any trailing newline
                     // stays in the path.
                     location = File.ReadAllText(iniFilePath);
 
                     FileInfo webDAV = new FileInfo(location + "\\bin\\IISWebDAVPlugin.dll");
                     webDAV.Delete();
-                    log.WriteLog(string.Format("Web DAV plugin : {0} deleted", webDAV), LogSeverity.Info);
+                    log.WriteLog(string.Format("Web DAV plugin : {0} deleted", webDAV), LogSeverity.Information);
 
                     XDocument xmlDoc = XDocument.Load(location + "\\web.config");
 
@@ -56,19 +56,19 @@ namespace UninstallApp
                     {
                         handlers.Remove();
                     }
-                    log.WriteLog("Handlers removed", LogSeverity.Info);
+                    log.WriteLog("Handlers removed", LogSeverity.Information);
 
                     XElement modules = systemWebServerNode.Element("modules");
                     if (modules != null)
                     {
                         modules.Remove();
                     }
-                    log.WriteLog("Modules removed", LogSeverity.Info);
+                    log.WriteLog("Modules removed", LogSeverity.Information);
 
                     // The save happens only after both removals, so if any earlier step throws,
                     // web.config is left untouched.
                     xmlDoc.Save(location + "\\web.config");
-                    log.WriteLog("Uninstallation Successfull", LogSeverity.Info);
+                    log.WriteLog("Uninstallation Successfull", LogSeverity.Information);
                     return 0;
                 }
 
