@@ -31,21 +31,26 @@ namespace Tests
             Directory.Delete(root, true);
         }
 
-        internal static int Run(Type program, string programData, params string[] args)
+        internal static int Run(Type program, string programData, out string output, params string[] args)
         {
-            var start = new ProcessStartInfo("mono", "\"" + new Uri(program.Assembly.CodeBase).LocalPath + "\" " + string.Join(" ", args)) { UseShellExecute = false };
+            var start = new ProcessStartInfo("mono", "\"" + new Uri(program.Assembly.CodeBase).LocalPath + "\" " + string.Join(" ", args))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["PROGRAMDATA"] = programData;
             using (var process = Process.Start(start))
             {
+                output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 return process.ExitCode;
             }
         }
 
-        private int Install() { return Run(typeof(TestApp.Program), root, Package); }
+        private int Install() { return Run(typeof(TestApp.Program), root, out _, Package); }
 
-        private int Uninstall() { return Run(typeof(UninstallApp.Program), root, Package); }
+        private int Uninstall() { return Run(typeof(UninstallApp.Program), root, out _, Package); }
 
         private XElement WebServer() { return XDocument.Load(WebConfig).Root.Element("system.webServer"); }
 
