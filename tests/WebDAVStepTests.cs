@@ -33,7 +33,7 @@ namespace Tests
 
         internal static int Run(Type program, string programData, out string output, params string[] args)
         {
-            var start = new ProcessStartInfo("mono", "\"" + new Uri(program.Assembly.CodeBase).LocalPath + "\" " + string.Join(" ", args))
+            var start = new ProcessStartInfo("mono", "\"" + program.Assembly.Location + "\" " + string.Join(" ", args))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
