@@ -22,7 +22,8 @@ namespace Tests
         {
             Directory.CreateDirectory(Package);
             Directory.CreateDirectory(Site);
-            File.WriteAllText(Path.Combine(Package, "InstalledLocation.ini"), Site);
+            // Saved the way text editors do, with a line break at the end
+            File.WriteAllText(Path.Combine(Package, "InstalledLocation.ini"), Site + Environment.NewLine);
             File.WriteAllText(Path.Combine(Package, "IISWebDAVPlugin.dll"), "plugin");
         }
 

@@ -33,9 +33,8 @@ namespace TestApp
             string dratavoSearchFolder1 = string.Empty;
             if (File.Exists(iniFilePath))
             {
-                    // The whole file content becomes the install folder, so any trailing newline
-                    // or spaces in the file end up inside every path built from it.
-                    dratavoSearchFolder1 = File.ReadAllText(iniFilePath);
+                    // The file content, without surrounding newlines or spaces, is the install folder.
+                    dratavoSearchFolder1 = File.ReadAllText(iniFilePath).Trim();
 
                     // Any previous copy of the plugin is removed first, so the copy below always
                     // places the package's build.

@@ -28,9 +28,8 @@ namespace UninstallApp
                 if (File.Exists(iniFilePath))
                 {
                     log.WriteLog(string.Format("Text file : {0} exists", iniFilePath), LogSeverity.Information);
-                    // The whole file content is used as the site folder, so any trailing newline
-                    // stays in the path.
-                    location = File.ReadAllText(iniFilePath);
+                    // The file content, without surrounding newlines or spaces, is the site folder.
+                    location = File.ReadAllText(iniFilePath).Trim();
 
                     FileInfo webDAV = new FileInfo(location + "\\bin\\IISWebDAVPlugin.dll");
                     webDAV.Delete();
