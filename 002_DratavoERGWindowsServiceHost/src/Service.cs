@@ -75,21 +75,21 @@ namespace Dratavo.ERG.WindowsServiceHost
             }
             catch (System.Net.Sockets.SocketException ex)
             {
-                logger.Write(Dratavo.Diagnostics.TraceLevel.Error, string.Empty, ex.GetMessageForException());
+                logger?.Write(Dratavo.Diagnostics.TraceLevel.Error, string.Empty, ex.GetMessageForException());
                 eMessage = ex.Message;
                 System.Threading.Thread.Sleep(2000);
                 isExitable = true;
             }
             catch (System.OutOfMemoryException ex)
             {
-                logger.Write(Dratavo.Diagnostics.TraceLevel.Error, string.Empty, ex.GetMessageForException());
+                logger?.Write(Dratavo.Diagnostics.TraceLevel.Error, string.Empty, ex.GetMessageForException());
                 eMessage = ex.Message;
                 System.Threading.Thread.Sleep(2000);
                 isExitable = true;
             }
             catch (Exception ex)
             {
-                logger.Write(Dratavo.Diagnostics.TraceLevel.Error, "", ex.GetMessageForException());
+                logger?.Write(Dratavo.Diagnostics.TraceLevel.Error, "", ex.GetMessageForException());
                 eMessage = ex.Message;
                 System.Threading.Thread.Sleep(2000);
                 isExitable = true;
