@@ -53,8 +53,8 @@ namespace Dratavo.ERG.WindowsServiceHost
         }
 
         /// <summary>
-        /// Runs after the service is removed. It removes the registry entries, and any exception is
-        /// swallowed so the uninstall run still completes.
+        /// Runs after the service is removed. It removes the registry entries and the event
+        /// source, and any exception is swallowed so the uninstall run still completes.
         /// </summary>
         protected override void OnAfterUninstall(IDictionary savedState)
         {
@@ -66,11 +66,10 @@ namespace Dratavo.ERG.WindowsServiceHost
                 re.RemoveResigtryEntry(conf);
                
                 string sourceName = "DRATAVO surf ERG";
-                string logName = "Application";
 
-                if (!EventLog.SourceExists(sourceName))
+                if (EventLog.SourceExists(sourceName))
                 {
-                    EventLog.CreateEventSource(sourceName, logName);
+                    EventLog.DeleteEventSource(sourceName);
                 }
 
                 base.OnAfterUninstall(savedState);
