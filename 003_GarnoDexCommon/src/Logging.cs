@@ -124,16 +124,16 @@ namespace GarnoDex.Common
 
                 // The file is opened in append mode and created when missing; each write opens and
                 // closes it, so no handle is held between calls.
-                streamWriter = new StreamWriter(this.Path, true);
-                streamWriter.WriteLine(writtenError);
-                streamWriter.Close();
+                using (streamWriter = new StreamWriter(this.Path, true))
+                {
+                    streamWriter.WriteLine(writtenError);
+                }
                 return true;
             }
             catch (Exception)
             {
                 // Any failure, including a missing folder that could not be created or a locked
-                // file, is reported as false rather than thrown. If WriteLine throws, the writer
-                // is not closed here.
+                // file, is reported as false rather than thrown.
                 return false;
             }
         }
