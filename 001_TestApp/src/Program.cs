@@ -217,14 +217,15 @@ namespace TestApp
                     // between the two saves leaves the handlers and modules sections absent from
                     // the file.
                     xmlDoc.Save(dratavoSearchFolder1 + "\\web.config");
+                    logger.WriteLog(str.TrimEnd(), LogSeverity.Information);
                 }
         }
             catch (Exception ex)
         {
-            // The stack trace is only appended to the local text. The logger receives only the
-            // exception message.
+            // The logger receives the exception message, then the steps done so far and the stack
+            // trace.
             str += DateTime.Now + "ERROR OCCURED " + ex.StackTrace + Environment.NewLine;
-            logger.WriteLog(ex.Message, LogSeverity.Error);
+            logger.WriteLog(ex.Message + Environment.NewLine + str.TrimEnd(), LogSeverity.Error);
         }
 
         }
