@@ -88,12 +88,14 @@ namespace Tests
         public void UninstallAfterInstallRemovesPluginAndSectionsAndLogs()
         {
             Install();
+            var log = Path.Combine(root, "DRATAVO", "GarnoDex.log");
+            File.Delete(log);
 
             Assert.Equal(0, Uninstall());
 
             Assert.False(File.Exists(Dll));
             Assert.Empty(WebServer().Elements());
-            var lines = File.ReadAllLines(Path.Combine(root, "DRATAVO", "GarnoDex.log"));
+            var lines = File.ReadAllLines(log);
             Assert.Matches(@"^.+ : WebFeatures : Information : Uninstallation started$", lines[0]);
             Assert.EndsWith(" : WebFeatures : Information : Uninstallation Successfull", lines.Last());
         }
