@@ -37,7 +37,7 @@ namespace UninstallApp
 
                     XDocument xmlDoc = XDocument.Load(location + "\\web.config");
 
-                    XElement systemWebServerNode = (from xml2 in xmlDoc.Descendants("system.webServer") select xml2).FirstOrDefault();
+                    XElement systemWebServerNode = (from node in xmlDoc.Descendants("system.webServer") select node).FirstOrDefault();
 
                     // An empty system.webServer section is added when none exists, so the lookups
                     // below have a parent to work from.
@@ -45,11 +45,11 @@ namespace UninstallApp
                     {
                         XElement config = (from configNode in xmlDoc.Descendants("configuration") select configNode).FirstOrDefault();
 
-                        XElement systemWebServer2 = new XElement("system.webServer");
+                        XElement systemWebServer = new XElement("system.webServer");
 
-                        config.Add(systemWebServer2);
+                        config.Add(systemWebServer);
                     }
-                    systemWebServerNode = (from xml2 in xmlDoc.Descendants("system.webServer") select xml2).FirstOrDefault();
+                    systemWebServerNode = (from node in xmlDoc.Descendants("system.webServer") select node).FirstOrDefault();
                     XElement handlers = systemWebServerNode.Element("handlers");
                     if (handlers != null)
                     {
