@@ -55,7 +55,7 @@ namespace GarnoDex.Common
     public class Logging
     {
         private const string ProgramDataPath = "%PROGRAMDATA%";
-        private const string ErrorMessage = "{0} : {1} : {2} : {3}";
+        private const string LineFormat = "{0} : {1} : {2} : {3}";
         /// <summary>
         /// Both paths expand the program data variable once, when the instance is built.
         /// </summary>
@@ -104,8 +104,6 @@ namespace GarnoDex.Common
         /// <returns>True if the write succeeded, false otherwise</returns>
         public bool WriteLog(string contentToWrite, LogSeverity severity)
         {
-            string writtenError;
-            StreamWriter streamWriter;
             try
             {
                 if (!Directory.Exists(DirectoryPath))
@@ -115,8 +113,8 @@ namespace GarnoDex.Common
 
                 // A line reads like "date : Hub : Warning : message", using the current culture's
                 // date format.
-                writtenError = string.Format(
-                                    ErrorMessage,
+                string logLine = string.Format(
+                                    LineFormat,
                                     System.DateTime.Now.ToString(),
                                     logSource.ToString(),
                                     severity.ToString(),
@@ -124,9 +122,9 @@ namespace GarnoDex.Common
 
                 // The file is opened in append mode and created when missing; each write opens and
                 // closes it, so no handle is held between calls.
-                using (streamWriter = new StreamWriter(this.Path, true))
+                using (var streamWriter = new StreamWriter(this.Path, true))
                 {
-                    streamWriter.WriteLine(writtenError);
+                    streamWriter.WriteLine(logLine);
                 }
                 return true;
             }
