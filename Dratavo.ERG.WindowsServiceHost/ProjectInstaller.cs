@@ -62,8 +62,8 @@ namespace Dratavo.ERG.WindowsServiceHost
 
             try
             {
-                var re = TCPRegistry.GetInstance();
-                re.RemoveResigtryEntry(conf);
+                var registry = TCPRegistry.GetInstance();
+                registry.RemoveResigtryEntry(conf);
                
                 string sourceName = "DRATAVO surf ERG";
 
@@ -97,11 +97,11 @@ namespace Dratavo.ERG.WindowsServiceHost
 
             var conf = Dratavo.ERG.Server.Configuration.ConfigurationReader.GetInstance();
 
-            var re = TCPRegistry.GetInstance();
+            var registry = TCPRegistry.GetInstance();
 
             // The initial registry state goes into savedState, which the install framework carries
             // to the later install phases.
-            re.SaveInitRegistryState(savedState);
+            registry.SaveInitRegistryState(savedState);
 
             base.OnBeforeInstall(savedState);
         }

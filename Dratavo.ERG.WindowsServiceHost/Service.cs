@@ -58,20 +58,16 @@ namespace Dratavo.ERG.WindowsServiceHost
             {
                 logger = ProgramTrace.GetInstance(config);
 
-                var re = TCPRegistry.GetInstance();
+                var registry = TCPRegistry.GetInstance();
 
                 // Registry entries are added before the server binds, so they stay in place even
                 // when Start throws.
-                re.AddResigtryEntry(logger, config);
+                registry.AddResigtryEntry(logger, config);
 
-                bool forceUtf8 = false;
                 ProxyServer server = new ProxyServer(logger);
-                server.ForceUtf8 = forceUtf8;
+                server.ForceUtf8 = false;
 
-                var ip = config.IpAddress;
-                int port = config.Port;
-
-                server.Start(port, ip, config);
+                server.Start(config.Port, config.IpAddress, config);
             }
             catch (System.Net.Sockets.SocketException ex)
             {
@@ -101,7 +97,6 @@ namespace Dratavo.ERG.WindowsServiceHost
             {
                 LogInEvenViewr(eMessage);
                 System.Threading.Thread.Sleep(2000);
-                isExitable = true;
                 // Stop is requested from inside the OnStart call path, after the error has been
                 // logged.
                 this.Stop();
